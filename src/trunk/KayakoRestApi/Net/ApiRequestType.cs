@@ -1,0 +1,7 @@
+namespace KayakoRestApi.Net
+{
+	public enum ApiRequestType
+	{
+		QueryString
+	}
+}
