@@ -48,15 +48,13 @@ namespace KayakoRestApi.Controllers
         public List<KnowledgebaseCategory> GetKnowledgebaseCategories(string appId, string lang)
         {
             var url = string.Format(KbApiCategoriesByGame, appId, lang);
-            var list = Connector.ExecuteGet<List<KnowledgebaseCategory>>(url);
-            return list;
+            return Connector.ExecuteGet<List<KnowledgebaseCategory>>(url);
         }
 
         public List<KnowledgebaseArticle> GetKnowledgebaseArticles(string appId, string lang)
         {
             var url = string.Format(KbApiArticlesByGame, appId, lang);
-            var list = Connector.ExecuteGet<List<KnowledgebaseArticle>>(url);
-            return list;
+            return Connector.ExecuteGet<List<KnowledgebaseArticle>>(url);
         }
 
         public KnowledgebaseArticle GetArticleContent(int id, long? lastTime = null)
@@ -68,8 +66,7 @@ namespace KayakoRestApi.Controllers
                 url = url + "&knowndateline=" + lastTime;
             }
 
-            var article = Connector.ExecuteGet<KnowledgebaseArticle>(url);
-            return article;
+            return Connector.ExecuteGet<KnowledgebaseArticle>(url);
         }
 
 
