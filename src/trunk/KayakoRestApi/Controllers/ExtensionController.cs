@@ -149,14 +149,14 @@ namespace KayakoRestApi.Controllers
             return list;
         }
 
-        public Ticket CreateTicket(int departmentId, string subject, string contents, int userId, int tickedType, string lang, Dictionary<string, string> metadata, string breadcrumbs)
+        public Ticket CreateTicket(int departmentId, string subject, string contents, int userId, int ticketType, string lang, Dictionary<string, string> metadata, string breadcrumbs)
         {
             var body = new RequestBodyBuilder();
             body.AppendRequestData("departmentid", departmentId);
             body.AppendRequestData("subject", Utility.UriEscape(subject));
             body.AppendRequestData("contents", Utility.UriEscape(contents));
             body.AppendRequestData("userid", userId);
-            body.AppendRequestData("typeid", tickedType);
+            body.AppendRequestData("typeid", ticketType);
             body.AppendRequestData("lang", lang);
             if (metadata != null && metadata.Count > 0)
             {
